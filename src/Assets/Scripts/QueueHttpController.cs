@@ -17,7 +17,7 @@ public class QueueHttpController : MonoBehaviour
     }
 
     // Queue save request
-    public async Task QueueSaveRequest(WindowEntity windowEntity, bool isInstantiated = true, bool isDeleted = false, string workspaceId = "", int forceWorkspaceId = -1)
+    public async Task QueueSaveRequest(WindowEntity windowEntity, bool isInstantiated = true, bool deleteSettings = false, string workspaceId = "", int forceWorkspaceId = -1, bool isClosing = false)
     {
         _requestQueue.Enqueue(() => persistencyManager.saveWindowController.UpdateApp(
             isInstantiated,
@@ -29,7 +29,7 @@ public class QueueHttpController : MonoBehaviour
             windowEntity.windowSettings.scale,
             windowEntity.windowSettings.contentResolution,
             windowEntity.windowSettings.url,
-            isDeleted,
+            deleteSettings,
             forceWorkspaceId
         ));
 

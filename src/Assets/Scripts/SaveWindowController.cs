@@ -3,6 +3,7 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using OpenTelemetry.Trace;
 using UnityEngine;
+using InitData;
 using Activity = System.Diagnostics.Activity;
 
 // a class that updates json with existing data app and window title

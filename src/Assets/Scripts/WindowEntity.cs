@@ -42,7 +42,7 @@ public class WindowEntity: MonoBehaviour {
     }
 
 
-    public void SetWindowSettings(WindowEntity windowEntity, string workspaceId = "", string appId = "", string id = "", int[] contentResolution = null, string url = "", bool isLoaded = false) {
+    public void SetWindowSettings(WindowEntity windowEntity, string workspaceId = "", string appId = "", string id = "", int[] contentResolution = null, string url = "", bool isLoaded = false, WindowSettings windowSettings = null) {
 
         var thisWindow = windowEntity;
 

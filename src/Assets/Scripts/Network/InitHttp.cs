@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
 using UnityEngine;
+using InitData;
 using static SimpleJRPC;
 
 public class InitHttp : MonoBehaviour
@@ -325,8 +326,8 @@ public class InitHttp : MonoBehaviour
                                     appId, appName, isPortfolio);
                                 
                                 Debug.Log($"{appId} {appName} updating container. \n");
-                                gameManager.splashScreenController.HandleOnAppInstallationStatesChanged(appInstallationStates);
                                 appInstallationStates = AppInstallationStates.Updating;
+                                gameManager.splashScreenController.HandleOnAppInstallationStatesChanged(appInstallationStates);
 
                                 try
                                 {

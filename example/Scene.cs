@@ -1,0 +1,173 @@
+// The engine's part of OA-App: the scene and the window prefab that the Unity scene and the
+// editor's inspector would hold, built from plain objects, with the references they wire.
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Vuplex.WebView;
+
+public class Scene
+{
+    public GameObject player, gameManagerObject, initHttpObject, splash, apps, mainWorkspace, windowPrefab;
+    public GameManager gameManager;
+    public InitHttp initHttp;
+
+    public static readonly string[] AppButtons = { "Portfolio", "Tracker" };
+
+    /// <summary>Builds the scene as Unity loads it: every object first, then Awake.</summary>
+    public static Scene Load()
+    {
+        var scene = new Scene();
+        Engine.LoadScene(scene.Build);
+        return scene;
+    }
+
+    static GameObject Make(string name, Transform parent = null, string tag = "Untagged", string layer = "Default")
+    {
+        var go = new GameObject(name) { tag = tag, layer = LayerMask.NameToLayer(layer) };
+        if (parent != null) go.transform.SetParent(parent, false);
+        return go;
+    }
+
+    static T Add<T>(GameObject go) where T : Component => go.AddComponent<T>();
+
+    static BoxCollider Box(GameObject go, float x, float y)
+    {
+        var box = Add<BoxCollider>(go);
+        box.size = new Vector3(x, y, 0.1f);
+        return box;
+    }
+
+    static Sprite Blank(string name) => new Sprite { name = name };
+
+    void Build()
+    {
+        player = Make("Player", tag: "Player");
+        Add<CameraController>(player);
+        Add<Camera>(Make("Main Camera", player.transform, "MainCamera"));
+
+        mainWorkspace = Make("Main", tag: "Workspace");
+        Add<WorkspaceEntity>(mainWorkspace);
+
+        windowPrefab = BuildWindowPrefab();
+
+        gameManagerObject = Make("GameManager", tag: "GameManager");
+        gameManager = Add<GameManager>(gameManagerObject);
+        var instantiate = Add<InstantiateWindowController>(gameManagerObject);
+        instantiate.mainCamera = player.transform.GetChild(0).GetComponent<Camera>();
+        instantiate.mainWorkspace = mainWorkspace;
+        instantiate.windows = new List<GameObject> { null, windowPrefab };
+        typeof(InstantiateWindowController).GetField("zOffeset", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(instantiate, 10f);
+        Add<WorkspaceController>(gameManagerObject);
+        Add<ControlHeaderState>(gameManagerObject);
+        Add<MouseWindowRules>(gameManagerObject);
+        Add<TrackpadWindowRules>(gameManagerObject);
+        Add<TrackpadUtilities>(gameManagerObject);
+        Add<CursorController>(gameManagerObject).cursorImages = new List<Texture2D> { new Texture2D { name = "mouse" }, new Texture2D { name = "drag" } };
+        Add<WindowResizing>(gameManagerObject);
+        Add<PersistencyManager>(gameManagerObject);
+        Add<QueueHttpController>(gameManagerObject);
+        Add<SaveWindowController>(gameManagerObject);
+        Add<LoadWindowController>(gameManagerObject);
+
+        initHttpObject = Make("InitHttp");
+        initHttp = Add<InitHttp>(initHttpObject);
+        initHttp.httpRequestNode = Add<HttpRequestNode>(initHttpObject);
+        initHttp._webSocketClient = Add<WebSocketClient>(initHttpObject);
+        initHttp._webSocketClient.gameManager = gameManager;
+
+        splash = Make("SplashScreen");
+        var splashController = Add<SplashScreenController>(splash);
+        var bar = Make("ProgressBar", splash.transform);
+        splashController.progressBar = Add<ProgressBar>(bar);
+        splashController.progressBar.slider = Add<Slider>(bar);
+        splashController.progressBar.slider.maxValue = 100;
+        splashController.percentageText = Add<TextMeshProUGUI>(Make("Percentage", splash.transform));
+        splashController.loadingText = Add<TextMeshProUGUI>(Make("Loading", splash.transform));
+        splashController.versionText = Add<TextMeshProUGUI>(Make("Version", splash.transform));
+
+        apps = Make("Apps");
+        Add<ContainerAppsController>(apps);
+        foreach (var name in AppButtons)
+        {
+            var button = Make(name, apps.transform);
+            Add<Image>(button);
+            Add<Button>(button);
+            Add<ButtonAppsEntity>(button);
+        }
+    }
+
+    GameObject BuildWindowPrefab()
+    {
+        var root = Make("Window", tag: "Window");
+        Engine.MakePrefab(root);
+        var window = Add<WindowEntity>(root);
+        Add<Rigidbody>(root).isKinematic = true;
+        Box(root, 16, 10);
+        window.canvas = Add<Canvas>(root);
+
+        var header = Make("Header", root.transform, "Header", "Header");
+        header.transform.localPosition = new Vector3(0, 5, 0);
+        window.headerCollider = Box(header, 16, 1);
+        window.headerEntity = Add<HeaderEntity>(header);
+        window.headerEntity.headerUi = Add<HeaderUi>(header);
+        window.headerEntity.headerUi.headerEntity = window.headerEntity;
+        window.headerEntity.headerImage = Add<Image>(header);
+        ColorUtility.TryParseHtmlString(HeaderUi.HEADER_DISABLED, out window.headerEntity.headerImage.color);
+        window.headerEntity.title = Add<TMP_InputField>(Make("Title", header.transform));
+
+        var control = Make("ControlWindow", header.transform, layer: "ControlWindow");
+        control.transform.localPosition = new Vector3(6.5f, 0, -0.05f);
+        Box(control, 3, 1);
+        var controlUi = Add<ControlWindowUi>(control);
+        window.controlWindow = Add<ControlWindow>(control);
+        window.controlWindow.windowEntity = window;
+        window.headerEntity.controlWindowUi = window.controlWindow;
+        var actions = new[] { "TrueToSize", "FullScreen", "Close" };
+        controlUi.defaultIcon = Blank("default");
+        controlUi.selectedIcons = actions.Select(a => Blank("selected-" + a)).ToList();
+        controlUi.hoveredIcons = actions.Select(a => Blank("hovered-" + a)).ToList();
+        for (int i = 0; i < actions.Length; i++)
+        {
+            var button = Make(actions[i], control.transform);
+            button.transform.localPosition = new Vector3(i - 1, 0, 0);
+            Add<Image>(button).sprite = controlUi.defaultIcon;
+            Add<Button>(button);
+        }
+
+        window.bodyPanel = Make("Body", root.transform);
+        window.bodyPanel.transform.localPosition = new Vector3(0, -0.5f, 0);
+        var webview = Make("Webview", window.bodyPanel.transform);
+        Add<WebViewPrefab>(webview);
+        window.webviewController = Add<WebviewController>(webview);
+        Box(Make("Collider", Make("Surface", webview.transform).transform, layer: "Webview"), 16, 9);
+
+        var borders = new[] { ("BorderTop", 0f, 5.5f, 16f, 0.1f), ("BorderBottom", 0f, -5f, 16f, 0.1f), ("BorderLeft", -8f, 0f, 0.1f, 10f), ("BorderRight", 8f, 0f, 0.1f, 10f) };
+        window.borders = borders.Select(b =>
+        {
+            var border = Make(b.Item1, root.transform);
+            border.transform.localPosition = new Vector3(b.Item2, b.Item3, 0);
+            Box(border, b.Item4, b.Item5);
+            return border;
+        }).ToArray();
+        return root;
+    }
+
+    public IEnumerable<WindowEntity> Windows() =>
+        mainWorkspace.GetComponentsInChildren<WindowEntity>();
+
+    /// <summary>The object at a path of names from a root, e.g. Apps/Portfolio.</summary>
+    public GameObject Find(string path)
+    {
+        var names = path.Split('/');
+        Transform current = new[] { player, mainWorkspace, gameManagerObject, initHttpObject, splash, apps }
+            .FirstOrDefault(g => g.name == names[0])?.transform;
+        foreach (var name in names.Skip(1))
+        {
+            current = current?.Cast<Transform>().FirstOrDefault(t => t.name == name);
+        }
+        return current?.gameObject;
+    }
+}

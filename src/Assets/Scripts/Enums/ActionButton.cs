@@ -1,0 +1,4 @@
+public enum ActionButton
+{
+    TrueToSize, FullScreen, Close
+}

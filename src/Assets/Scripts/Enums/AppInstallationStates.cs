@@ -1,0 +1,4 @@
+public enum AppInstallationStates
+{
+    Installing, Installed, Updating, Updated, InitializingWindow, Ready, Failed
+}

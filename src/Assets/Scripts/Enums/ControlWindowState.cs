@@ -1,0 +1,4 @@
+public enum ControlWindowState
+{
+    Default, Hovered, Selected
+}

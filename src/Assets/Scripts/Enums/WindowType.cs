@@ -1,0 +1,4 @@
+public enum WindowType
+{
+    App
+}

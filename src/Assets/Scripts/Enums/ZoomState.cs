@@ -1,0 +1,4 @@
+public enum ZoomState
+{
+    ZoomIn, ZoomOut
+}

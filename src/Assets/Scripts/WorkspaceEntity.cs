@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class WorkspaceEntity : MonoBehaviour
+{
+    public Vector3 lastCameraPosition;
+}
