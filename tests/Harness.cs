@@ -1,6 +1,10 @@
 using System;
+using System.Linq;
+using System.Net.Http;
+using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -43,6 +47,32 @@ public abstract class SceneTest : IDisposable
             eachFrame?.Invoke();
             return scene.initHttp.appInstallationStates == AppInstallationStates.Ready && !scene.splash.activeSelf;
         });
+    }
+
+    protected const string PortfolioId = "c4d5e6f7-0819-4a2b-9c3d-4e5f6a7b8c33";
+    protected const string TrackerId = "3f1c2a7e-5b8d-4c1e-9a2f-6d7e8b9c0a11";
+    static readonly HttpClient http = new HttpClient();
+
+    /// <summary>A JSON-RPC call to the backend stand-in, as curl would make it.</summary>
+    protected static JsonNode Rpc(string method, JsonNode parameters = null)
+    {
+        var request = new JsonObject { ["jsonrpc"] = "2.0", ["method"] = method, ["id"] = 1, ["params"] = parameters };
+        var answer = Task.Run(() => http.PostAsync(BackendServer.ConfiguredUris().rpc, new StringContent(request.ToJsonString()))).Result;
+        return JsonNode.Parse(answer.Content.ReadAsStringAsync().Result)["result"]["data"];
+    }
+
+    /// <summary>The windows of an app that the backend holds for workspace "Main".</summary>
+    protected static JsonArray Saved(string appId) =>
+        Rpc("app_get_workspaces")["workspaces"][0]["app_states"][appId]?["settings"]?.AsArray() ?? new JsonArray();
+
+    /// <summary>Clicks an app button and waits until the window it opens is saved.</summary>
+    protected WindowEntity Open(string button, string appId)
+    {
+        int before = Saved(appId).Count;
+        scene.Find("Apps/" + button).GetComponent<Button>().onClick.Invoke();
+        Run(() => Saved(appId).Count > before, 15);
+        Frames(0.2f);
+        return scene.Windows().Last();
     }
 
     public void Dispose()

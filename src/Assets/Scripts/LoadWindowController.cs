@@ -50,7 +50,7 @@ public class LoadWindowController : MonoBehaviour
                         var appid = properties.GetProperty("appid").GetString();
                         var position = properties.GetProperty("position");
                         var size = properties.GetProperty("size");
-                        var name = properties.GetProperty("name").GetString();
+                        var name = properties.GetProperty("title").GetString();
                         var url = properties.GetProperty("url").GetString();
                         properties.GetProperty("workspaceid");
 
