@@ -90,7 +90,7 @@ public static class Program
         text.AppendLine($"state: {scene.initHttp.appInstallationStates}");
         foreach (var button in gm.containerAppsController.buttons)
             text.AppendLine($"button Apps/{button.name}: app={button.appName} id={button.appId} url={button.url}");
-        text.AppendLine($"cursor: {gm.cursorController.cursorImages[gm.cursorController.currentCursor].name} input={gm.cameraController.inputState}");
+        text.AppendLine($"cursor: {Cursor.current?.name ?? "mouse"} input={gm.cameraController.inputState}");
         text.AppendLine($"camera: position={gm.cameraController.transform.position} zoom={gm.cameraController.zoomState} workspace={gm.workspaceController.currentWorkspace.name}");
         foreach (var w in scene.Windows())
         {

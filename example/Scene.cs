@@ -65,7 +65,9 @@ public class Scene
         Add<MouseWindowRules>(gameManagerObject);
         Add<TrackpadWindowRules>(gameManagerObject);
         Add<TrackpadUtilities>(gameManagerObject);
-        Add<CursorController>(gameManagerObject).cursorImages = new List<Texture2D> { new Texture2D { name = "mouse" }, new Texture2D { name = "drag" } };
+        var cursor = Add<CursorController>(gameManagerObject);
+        cursor.cursorImages = new List<Texture2D> { new Texture2D { name = "mouse" } };
+        cursor.cursorStateImages = new List<Texture2D> { new Texture2D { name = "drag" } };
         Add<WindowResizing>(gameManagerObject);
         Add<PersistencyManager>(gameManagerObject);
         Add<QueueHttpController>(gameManagerObject);

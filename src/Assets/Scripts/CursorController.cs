@@ -6,31 +6,34 @@ public class CursorController : MonoBehaviour
 {
     public enum CursorState
     {
-        mouse,
         drag
     }
 
     public List<Texture2D> cursorImages;
-    public int currentCursor;
+    public List<Texture2D> cursorStateImages;
+    public int cursorType = (int)CursorType.Mouse;
     public bool isDefaultCursor = true;
+    private bool isStateCursor;
 
     void Update()
     {
-        if (Mouse.current.leftButton.wasReleasedThisFrame && !isDefaultCursor)
+        if (Mouse.current.leftButton.wasReleasedThisFrame && isStateCursor)
         {
-            SetCursorImage((int)CursorType.Mouse);
+            SetCursorImage(cursorType);
         }
     }
 
     public void SetCursorImage(int index)
     {
-        currentCursor = index;
+        cursorType = index;
         isDefaultCursor = index == (int)CursorType.Mouse;
+        isStateCursor = false;
         Cursor.SetCursor(cursorImages[index], Vector2.zero, CursorMode.Auto);
     }
 
     public void SetCursorImage(CursorState cursorState)
     {
-        SetCursorImage((int)cursorState);
+        isStateCursor = true;
+        Cursor.SetCursor(cursorStateImages[(int)cursorState], Vector2.zero, CursorMode.Auto);
     }
 }
