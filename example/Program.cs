@@ -92,6 +92,9 @@ public static class Program
             text.AppendLine($"button Apps/{button.name}: app={button.appName} id={button.appId} url={button.url}");
         text.AppendLine($"cursor: {Cursor.current?.name ?? "mouse"} input={gm.cameraController.inputState}");
         text.AppendLine($"camera: position={gm.cameraController.transform.position} zoom={gm.cameraController.zoomState} workspace={gm.workspaceController.currentWorkspace.name}");
+        var portalCamera = scene.portal.GetComponent<PortalEntity>().portalCamera;
+        var texture = scene.portal.GetComponent<PortalEntity>().portalRenderer.materials[0].mainTexture as RenderTexture;
+        text.AppendLine($"portal: camera={portalCamera.transform.position} texture={(texture == portalCamera.targetTexture ? $"portal camera's {texture?.width}x{texture?.height}" : "none")}");
         foreach (var w in scene.Windows())
         {
             var header = scene.gameManager.cameraController.mainCamera.WorldToScreenPoint(w.headerEntity.transform.position);

@@ -10,7 +10,7 @@ using Vuplex.WebView;
 
 public class Scene
 {
-    public GameObject player, gameManagerObject, initHttpObject, splash, apps, mainWorkspace, windowPrefab;
+    public GameObject player, gameManagerObject, initHttpObject, splash, apps, mainWorkspace, portalWorkspace, portal, windowPrefab;
     public GameManager gameManager;
     public InitHttp initHttp;
 
@@ -47,9 +47,15 @@ public class Scene
         player = Make("Player", tag: "Player");
         Add<CameraController>(player);
         Add<Camera>(Make("Main Camera", player.transform, "MainCamera"));
+        Add<BoxCollider>(player);
+        Add<Rigidbody>(player).isKinematic = true;
 
         mainWorkspace = Make("Main", tag: "Workspace");
         Add<WorkspaceEntity>(mainWorkspace);
+        portalWorkspace = Make("Portal Workspace", tag: "Workspace");
+        portalWorkspace.transform.position = new Vector3(0, 2000, 0);
+        Add<WorkspaceEntity>(portalWorkspace);
+        BuildPortal();
 
         windowPrefab = BuildWindowPrefab();
 
@@ -99,6 +105,46 @@ public class Scene
             Add<Button>(button);
             Add<ButtonAppsEntity>(button);
         }
+    }
+
+    /// <summary>A portal in front of the main workspace into the portal workspace, and its exit.</summary>
+    void BuildPortal()
+    {
+        portal = Make("Portal", mainWorkspace.transform);
+        portal.transform.localPosition = new Vector3(0, 0, 60);
+        var entity = Add<PortalEntity>(portal);
+        entity.portalWorkspace = portalWorkspace;
+        entity.previousWorkspace = mainWorkspace;
+        var cameraObject = Make("PortalCamera", portal.transform);
+        entity.portalCamera = Add<Camera>(cameraObject);
+        var portalCamera = Add<PortalCamera>(cameraObject);
+        portalCamera.portal = portalWorkspace.transform;
+        portalCamera.otherPortal = portal.transform;
+        typeof(PortalCamera).GetField("portalEntity", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(portalCamera, entity);
+        entity.portalRenderer = Add<MeshRenderer>(Make("Renderer", portal.transform));
+        entity.portalRenderer.materials = new[] { new Material { name = "Portal" } };
+
+        var entryReceiver = Make("EntryReceiver", portalWorkspace.transform);
+        entryReceiver.transform.localPosition = new Vector3(0, 0, -10);
+        var exitReceiver = Make("ExitReceiver", mainWorkspace.transform);
+        exitReceiver.transform.localPosition = new Vector3(0, 0, 50);
+        entity.portalEnterCollider = Teleporter("Entry", portal.transform, Vector3.zero, -90, entity, entryReceiver.transform);
+        entity.portalExitCollider = Teleporter("Exit", portalWorkspace.transform, new Vector3(0, 0, -15), 90, entity, exitReceiver.transform);
+        Add<PortalTextureSetup>(portal);
+    }
+
+    static GameObject Teleporter(string name, Transform parent, Vector3 position, float angle, PortalEntity entity, Transform receiver)
+    {
+        var go = Make(name, parent);
+        go.transform.localPosition = position;
+        go.transform.rotation = Quaternion.Euler(angle, 0, 0);
+        var box = Add<BoxCollider>(go);
+        box.size = new Vector3(20, 20, 2);
+        box.isTrigger = true;
+        var teleporter = Add<PortalTeleporter>(go);
+        teleporter.portalEntity = entity;
+        teleporter.reciever = receiver;
+        return go;
     }
 
     GameObject BuildWindowPrefab()

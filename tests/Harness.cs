@@ -38,10 +38,15 @@ public abstract class SceneTest : IDisposable
     protected void Frames(float seconds) => Engine.RunUntil(() => false, seconds);
 
     /// <summary>Loads the scene and runs the startup until the splash is hidden.</summary>
-    protected void Start(Action eachFrame = null)
+    protected void Load()
     {
         Engine.Install();
         scene = Scene.Load();
+    }
+
+    protected void Start(Action eachFrame = null)
+    {
+        Load();
         Run(() =>
         {
             eachFrame?.Invoke();
@@ -70,10 +75,13 @@ public abstract class SceneTest : IDisposable
     {
         int before = Saved(appId).Count;
         scene.Find("Apps/" + button).GetComponent<Button>().onClick.Invoke();
-        Run(() => Saved(appId).Count > before, 15);
+        Run(() => Saved(appId).Count > before && Idle(), 15);
         Frames(0.2f);
         return scene.Windows().Last();
     }
+
+    /// <summary>No save or workspace fetch is queued or running.</summary>
+    protected bool Idle() => !scene.gameManager.persistencyManager.queueHttpController._isProcessing;
 
     public void Dispose()
     {

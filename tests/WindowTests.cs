@@ -67,7 +67,7 @@ public class WindowTests : SceneTest
         second.transform.position = new Vector3(5, 5, 25);
         second.SetWindowSettings(second, scene.initHttp.workspaces[0].Id);
         Task saving = scene.gameManager.persistencyManager.queueHttpController.QueueSaveRequest(second);
-        Run(() => saving.IsCompleted);
+        Run(() => saving.IsCompleted && Idle());
 
         var saved = Saved(PortfolioId);
         Assert.Equal(2, saved.Count);
@@ -76,7 +76,7 @@ public class WindowTests : SceneTest
         Assert.Equal(2, scene.initHttp.workspaces[0].Apps[PortfolioId].Settings.Value.GetArrayLength());
 
         saving = scene.gameManager.persistencyManager.queueHttpController.QueueSaveRequest(second, deleteSettings: true);
-        Run(() => saving.IsCompleted);
+        Run(() => saving.IsCompleted && Idle());
         Assert.Equal(first.windowSettings.guid, (string)Saved(PortfolioId).Single()["id"]);
     }
 

@@ -75,6 +75,37 @@ namespace UnityEngine
             return hit.collider != null;
         }
 
+        static HashSet<(BoxCollider, BoxCollider)> touching = new HashSet<(BoxCollider, BoxCollider)>();
+
+        /// <summary>OnTriggerEnter and OnTriggerExit, as the engine sends them after a physics step:
+        /// between a trigger and another collider when one of the two has a Rigidbody.</summary>
+        internal static void SendTriggerMessages()
+        {
+            var all = Colliders().ToList();
+            var now = new HashSet<(BoxCollider, BoxCollider)>();
+            foreach (var trigger in all.Where(c => c.isTrigger))
+                foreach (var other in all)
+                    if (other != trigger && (trigger.GetComponentInParent<Rigidbody>() != null || other.GetComponentInParent<Rigidbody>() != null) && Overlap(trigger, other))
+                        now.Add((trigger, other));
+            foreach (var (trigger, other) in now.Except(touching)) Send("OnTriggerEnter", trigger, other);
+            foreach (var (trigger, other) in touching.Except(now)) Send("OnTriggerExit", trigger, other);
+            touching = now;
+        }
+
+        static void Send(string message, BoxCollider trigger, BoxCollider other)
+        {
+            if (trigger == null || other == null) return;
+            foreach (var b in trigger.gameObject.components.OfType<MonoBehaviour>().ToList()) Engine.Call(b, message, other);
+            foreach (var b in other.gameObject.components.OfType<MonoBehaviour>().ToList()) Engine.Call(b, message, trigger);
+        }
+
+        static bool Overlap(BoxCollider a, BoxCollider b)
+        {
+            var (amin, amax) = a.Bounds();
+            var (bmin, bmax) = b.Bounds();
+            return amin.x <= bmax.x && bmin.x <= amax.x && amin.y <= bmax.y && bmin.y <= amax.y && amin.z <= bmax.z && bmin.z <= amax.z;
+        }
+
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance) =>
             Raycast(new Ray(origin, direction), out hit, maxDistance);
 
