@@ -70,10 +70,8 @@ namespace UnityEngine.InputSystem
         public T ReadValue<T>() where T : struct => binding switch
         {
             "<Mouse>/scroll" => (T)(object)Mouse.current.scroll.ReadValue(),
-            "<Mouse>/position" => (T)(object)Mouse.current.position.ReadValue(),
             _ => default
         };
-        public void Enable() { }
     }
 }
 

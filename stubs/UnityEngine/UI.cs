@@ -86,7 +86,7 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        public float minValue, maxValue = 1;
+        public float maxValue = 1;
         public float value;
     }
 }
