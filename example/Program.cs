@@ -97,7 +97,7 @@ public static class Program
         text.AppendLine($"portal: camera={portalCamera.transform.position} texture={(texture == portalCamera.targetTexture ? $"portal camera's {texture?.width}x{texture?.height}" : "none")}");
         foreach (var w in scene.Windows())
         {
-            var header = scene.gameManager.cameraController.mainCamera.WorldToScreenPoint(w.headerEntity.transform.position);
+            var header = gm.cameraController.mainCamera.WorldToScreenPoint(w.headerEntity.transform.position);
             var buttons = w.controlWindow.controlWindowUi.buttons;
             text.AppendLine($"window {w.transform.parent.name}/{w.name}: position={w.transform.position} scale={w.transform.localScale} " +
                 $"url={w.webviewController.webViewPrefab.WebView?.Url} size={w.webviewController.webViewPrefab.WebView?.Size} " +

@@ -135,6 +135,7 @@ namespace UnityEngine
         public GameObject gameObject => this;
         internal bool inScene => !destroyed && !transform.root.gameObject.prefab && Engine.roots.Contains(transform.root.gameObject);
         public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+        bool canWake => !Engine.loading && inScene && activeInHierarchy;
         public bool CompareTag(string t) => tag == t;
 
         public void SetActive(bool value)
@@ -145,7 +146,7 @@ namespace UnityEngine
 
         internal void Wake()
         {
-            if (Engine.loading || !inScene || !activeInHierarchy) return;
+            if (!canWake) return;
             foreach (var c in components.ToList()) c.Wake();
             foreach (var child in transform.children.ToList()) child.gameObject.Wake();
         }
@@ -156,7 +157,7 @@ namespace UnityEngine
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
             components.Add(c);
-            if (!Engine.loading && inScene && activeInHierarchy) c.Wake();
+            if (canWake) c.Wake();
             return c;
         }
 

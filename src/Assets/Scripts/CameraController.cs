@@ -52,7 +52,7 @@ public class CameraController : MonoBehaviour
             if (trackpad.zoom != lastZoom)
             {
                 SetZoomState(lastZoom - trackpad.zoom);
-                targetPosition = GetFloorClamp(targetPosition, targetPosition + transform.forward * (trackpad.zoom - lastZoom) * trackpad.trackpadZoomSpeed);
+                targetPosition = GetFloorClamp(targetPosition, targetPosition + trackpad.GetTargetPosition(false, lastZoom, gameObject));
                 lastZoom = trackpad.zoom;
             }
             if (scrollVelocity.sqrMagnitude > 0.001f)
