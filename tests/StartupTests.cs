@@ -20,6 +20,7 @@ public class StartupTests : SceneTest
         Assert.Equal(("c4d5e6f7-0819-4a2b-9c3d-4e5f6a7b8c33", "http://localhost:4004"), (buttons["Portfolio"].appId, buttons["Portfolio"].url));
         Assert.Equal(("Portfolio Tracker", "http://localhost:4010"), (buttons["Tracker"].appName, buttons["Tracker"].url));
         Assert.Single(scene.initHttp.workspaces, w => w.Name == "Main");
+        Assert.Equal(PortfolioId, scene.initHttp.portfolioId);
     }
 
     [Fact]
@@ -83,7 +84,7 @@ public class StartupTests : SceneTest
     }
 
     [Fact]
-    public void The_websocket_client_retries_until_the_backend_is_up()
+    public void The_websocket_client_retries_until_the_backend_is_up_and_stops_when_disconnected()
     {
         Engine.Install();
         var client = new GameObject("WebSocket").AddComponent<WebSocketClient>();
@@ -91,12 +92,22 @@ public class StartupTests : SceneTest
         var connect = client.ConnectAsync(BackendServer.ConfiguredUris().ws.ToString());
         Frames(1.5f);
         Assert.False(connect.IsCompleted);
+        client.Disconnect();
+        Run(() => connect.IsCompleted, 5);
+        Assert.True(connect.IsCompletedSuccessfully);
+
+        connect = client.ConnectAsync(BackendServer.ConfiguredUris().ws.ToString());
+        Frames(1.5f);
+        Assert.False(connect.IsCompleted);
 
         backend.Server = new BackendServer();
         Task.Run(backend.Server.StartAsync).Wait();
         Run(() => connect.IsCompleted, 10);
         Assert.True(connect.IsCompletedSuccessfully);
+        Frames(0.5f);
         client.Disconnect();
+        Frames(2);
+        Assert.Null(typeof(WebSocketClient).GetField("_client", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(client));
     }
 
     static ActivityListener RecordSpans(List<Activity> spans)

@@ -143,14 +143,16 @@ public class WindowTests : SceneTest
     {
         Start();
         var portfolio = Open("Portfolio", PortfolioId);
-        const string chart = "{\"action\":\"chart\",\"id\":\"p1\",\"title\":\"Chart\",\"active\":true,\"coordinates\":[2,1],\"size\":[0.5,0.5,0.5],\"content_resolution\":[800,600],\"url\":\"http://localhost:4004/chart\"}";
+        string url = "http://localhost:4004/chart?range=" + new string('a', 1100);
+        string chart = "{\"action\":\"chart\",\"id\":\"p1\",\"title\":\"Chart\",\"active\":true,\"coordinates\":[2,1],\"size\":[0.5,0.5,0.5],\"content_resolution\":[800,600],\"url\":\"" + url + "\"}";
 
+        Notify("{\"id\":\"p0\"}");
         Notify("{\"action\":\"INIT\",\"id\":\"p1\"}");
         Run(() => portfolio.websocketId == "p1");
         Notify(chart);
         Run(() => portfolio.actionWindows.Count == 1 && portfolio.actionWindows[0].webviewController.webViewPrefab.WebView?.Url != null);
         var action = portfolio.actionWindows[0];
-        Assert.Equal((Vector3.one * 0.5f, new Vector2(800, 600)), (action.transform.localScale, action.webviewController.webViewPrefab.WebView.Size));
+        Assert.Equal((Vector3.one * 0.5f, new Vector2(800, 600), url), (action.transform.localScale, action.webviewController.webViewPrefab.WebView.Size, action.webviewController.webViewPrefab.WebView.Url));
         Assert.False(action.controlWindow.controlWindowUi.buttons[0].gameObject.activeSelf);
         Assert.Single(Saved(PortfolioId));
 

@@ -66,8 +66,11 @@ namespace UnityEngine.InputSystem
     public class InputAction
     {
         readonly string binding;
+        bool enabled;
         public InputAction(string name = null, string binding = null) { this.binding = binding; }
-        public T ReadValue<T>() where T : struct => binding switch
+        /// <summary>An action reads its control only once it is enabled, as in the Input System.</summary>
+        public void Enable() => enabled = true;
+        public T ReadValue<T>() where T : struct => !enabled ? default : binding switch
         {
             "<Mouse>/scroll" => (T)(object)Mouse.current.scroll.ReadValue(),
             _ => default

@@ -19,6 +19,7 @@ public class CameraController : MonoBehaviour
     {
         mainCamera = transform.GetChild(0).GetComponent<Camera>();
         inputActions = new InputSystem_Actions();
+        inputActions.Enable();
         targetPosition = transform.position;
     }
 

@@ -5,6 +5,8 @@ public class InputSystem_Actions
 {
     public PlayerActions Player { get; } = new PlayerActions();
 
+    public void Enable() => Player.MouseWheel.Enable();
+
     public class PlayerActions
     {
         public InputAction MouseWheel { get; } = new InputAction("MouseWheel", "<Mouse>/scroll");

@@ -100,7 +100,7 @@ public class MouseWindowRules : MonoBehaviour
                     cameraController.targetPosition = Vector3.Lerp(cameraController.targetPosition, finalPosition, 1f - Mathf.Exp(-decay * Time.deltaTime));
                 }
                 activeWindow.rb.transform.position = cameraController.GetFloorClamp(activeWindow.rb.position, activeWindow.targetPosition);
-                activeWindow.transform.position = cameraController.GetFloorClamp(transform.position, activeWindow.targetPosition);
+                activeWindow.transform.position = cameraController.GetFloorClamp(activeWindow.transform.position, activeWindow.targetPosition);
             }
         }
 
@@ -108,7 +108,7 @@ public class MouseWindowRules : MonoBehaviour
         {
             Vector3 interpolatedTarget = Vector3.Lerp(activeWindow.rb.position, activeWindow.targetPosition, 1f - Mathf.Exp(-cameraController.scrollDecay * Time.fixedDeltaTime));
             activeWindow.rb.MovePosition(cameraController.GetFloorClamp(activeWindow.rb.position, interpolatedTarget));
-            activeWindow.transform.position = cameraController.GetFloorClamp(transform.position, interpolatedTarget);
+            activeWindow.transform.position = cameraController.GetFloorClamp(activeWindow.transform.position, interpolatedTarget);
         }
 
         if (Mouse.current.leftButton.wasReleasedThisFrame && isDragging && activeWindow != null)

@@ -111,7 +111,7 @@ public class TrackpadWindowRules : MonoBehaviour
         {
             Vector3 interpolatedTarget = Vector3.Lerp(activeWindow.rb.position, activeWindow.targetPosition, 1f - Mathf.Exp(-cameraController.scrollDecay * Time.fixedDeltaTime));
             activeWindow.rb.MovePosition(cameraController.GetFloorClamp(activeWindow.rb.position, interpolatedTarget));
-            activeWindow.transform.position = cameraController.GetFloorClamp(transform.position, interpolatedTarget);
+            activeWindow.transform.position = cameraController.GetFloorClamp(activeWindow.transform.position, interpolatedTarget);
         }
     }
 

@@ -53,7 +53,7 @@ public class WindowEntity: MonoBehaviour {
             guid = id == "" ? windowEntity.windowSettings.guid : id,
             position = new float[] { windowEntity.transform.position.x, windowEntity.transform.position.y, windowEntity.transform.position.z },
             scale = new float[] { windowEntity.transform.localScale.x, windowEntity.transform.localScale.y, windowEntity.transform.localScale.z },
-            contentResolution = contentResolution ?? new int[] { 1920, 1080 },
+            contentResolution = contentResolution ?? windowEntity.windowSettings.contentResolution ?? new int[] { 1920, 1080 },
             url = url == "" ? windowEntity.windowSettings.url : url,
             title = windowEntity.headerEntity.title.text
         };

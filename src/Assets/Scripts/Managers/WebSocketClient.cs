@@ -58,7 +58,7 @@ public class WebSocketClient : MonoBehaviour
         int currentDelay = _baseDelay;
         bool connected = false;
 
-        while (!connected)
+        while (!connected && !_cts.IsCancellationRequested)
         {
             try
             {
@@ -71,6 +71,8 @@ public class WebSocketClient : MonoBehaviour
             }
             catch (Exception ex)
             {
+                if (_cts.IsCancellationRequested) break;
+
                 // Use double the delay for next attempt
                 currentDelay = Math.Min(_maxDelay, currentDelay * 2);
                 Debug.Log($"WebSocket connection failed: {ex.Message}");
@@ -140,6 +142,7 @@ public class WebSocketClient : MonoBehaviour
     private async Task ReceiveMessagesAsync()
     {
         var buffer = new ArraySegment<byte>(new byte[1024]);
+        var received = new System.IO.MemoryStream();
 
         while (_client != null && _client.State == WebSocketState.Open)
         {
@@ -147,9 +150,15 @@ public class WebSocketClient : MonoBehaviour
             {
                 var result = await _client.ReceiveAsync(buffer, _cts.Token);
 
+                // A message longer than the buffer comes in several fragments
+                received.Write(buffer.Array, 0, result.Count);
+                if (!result.EndOfMessage) continue;
+                var bytes = received.ToArray();
+                received.SetLength(0);
+
                 if (result.MessageType == WebSocketMessageType.Text)
                 {
-                    var message = Encoding.UTF8.GetString(buffer.Array, 0, result.Count);
+                    var message = Encoding.UTF8.GetString(bytes);
                     try
                     {
                         Debug.Log("Deserialized message: " + message);
@@ -171,6 +180,10 @@ public class WebSocketClient : MonoBehaviour
                             Debug.LogError($"Failed to track JSON deserialization error: {trackEx.Message}");
                         }
                     }
+                    catch (Exception handleEx)
+                    {
+                        Debug.LogError("Error handling WebSocket message: " + handleEx.Message);
+                    }
                 }
             }
             catch (WebSocketException ex)
@@ -185,7 +198,7 @@ public class WebSocketClient : MonoBehaviour
                 }
                 
                 // Try to reconnect if enabled and not already reconnecting
-                if (_autoReconnect && _serverUri != null)
+                if (_autoReconnect && _serverUri != null && !_cts.IsCancellationRequested)
                 {
                     Debug.Log("WebSocket error. Attempting to reconnect...");
                     await ConnectAsync(_serverUri.ToString());
@@ -204,7 +217,7 @@ public class WebSocketClient : MonoBehaviour
                 }
                 
                 // Try to reconnect if enabled and not already reconnecting
-                if (_autoReconnect && _serverUri != null)
+                if (_autoReconnect && _serverUri != null && !_cts.IsCancellationRequested)
                 {
                     Debug.Log("Unexpected WebSocket error. Attempting to reconnect...");
                     await ConnectAsync(_serverUri.ToString());

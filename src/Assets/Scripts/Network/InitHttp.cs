@@ -180,7 +180,7 @@ public class InitHttp : MonoBehaviour
                             {
                                 currentApp = appName;
                                 
-                                if (app.GetProperty("identifier").GetString() != "portfolio")
+                                if (app.GetProperty("identifier").GetString() == "portfolio")
                                 {
                                     portfolioId = appId;
                                 }
@@ -306,7 +306,7 @@ public class InitHttp : MonoBehaviour
                             string appId = app.GetProperty("id").GetString();
                             string appName = app.GetProperty("name").GetString();
 
-                            if (app.GetProperty("identifier").GetString() != "portfolio")
+                            if (app.GetProperty("identifier").GetString() == "portfolio")
                             {
                                 portfolioId = appId;
                             }
