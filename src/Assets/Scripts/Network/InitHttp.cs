@@ -348,7 +348,7 @@ public class InitHttp : MonoBehaviour
                                     }
                                     else
                                     {
-                                        TelemetryHelper.SetTracingProcess($"app.install.{appName.ToLower()}.failed",
+                                        TelemetryHelper.SetTracingProcess($"app.update.{appName.ToLower()}.failed",
                                             appId, appName, isPortfolio, ("status", status));
                                     }
                                 }
