@@ -35,7 +35,11 @@ public abstract class SceneTest : IDisposable
 
     protected void Run(Func<bool> condition, float seconds = 30) => Assert.True(Engine.RunUntil(condition, seconds), "timed out");
 
-    protected void Frames(float seconds) => Engine.RunUntil(() => false, seconds);
+    /// <summary>Sixty frames a second of game time, however slow the machine.</summary>
+    protected void Frames(float seconds)
+    {
+        for (int i = 0; i < seconds * 60; i++) Engine.RunUntil(() => { System.Threading.Thread.Sleep(16); return true; }, 1);
+    }
 
     /// <summary>Loads the scene and runs the startup until the splash is hidden.</summary>
     protected void Load()

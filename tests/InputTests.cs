@@ -66,8 +66,8 @@ public class InputTests : SceneTest
         Assert.Equal(30f, window.transform.position.z, 3);
 
         Click(new Vector2(50, 50));
-        Run(() => gm.mouseWindowRules.activeWindow == null, 5);
-        Run(() => Vector3.Distance(SavedPosition(), window.transform.position) < 0.05f, 5);
+        Run(() => gm.mouseWindowRules.activeWindow == null);
+        Run(() => Vector3.Distance(SavedPosition(), window.transform.position) < 0.05f);
         Assert.Equal("#F7F7F7", "#" + ColorUtility.ToHtmlStringRGB(window.headerEntity.headerImage.color));
         Assert.Null(gm.mouseWindowRules.activeWindow);
 
