@@ -76,6 +76,7 @@ public class InputTests : SceneTest
         Assert.True(gm.mouseWindowRules.isDoubleClick);
         Mouse.current.scroll.Set(new Vector2(0, 3));
         Frames(1);
+        Run(() => Vector3.Distance(window.transform.position, window.targetPosition) < 0.01f);
         Assert.InRange(window.transform.position.z, 20f, 29f);
         Assert.Equal(Vector3.zero, gm.cameraController.transform.position);
         Key();
@@ -131,6 +132,7 @@ public class InputTests : SceneTest
 
         Trackpad.Gesture(0, 0, 1);
         Frames(1);
+        Run(() => Vector3.Distance(window.transform.position, window.targetPosition) < 0.01f);
         Assert.InRange(window.transform.position.z, 35f, 41f);
         Key();
         Run(() => gm.trackpadWindowRules.activeWindow == null && Vector3.Distance(SavedPosition(), window.transform.position) < 0.05f);
