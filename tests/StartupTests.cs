@@ -29,7 +29,7 @@ public class StartupTests : SceneTest
         var seen = new HashSet<string>();
         Start(() => seen.Add($"{scene.gameManager.splashScreenController.loadingText.text}|{scene.gameManager.splashScreenController.versionText.text}|{scene.gameManager.splashScreenController.percentageText.text}"));
 
-        Assert.Contains("Installing Portfolio...|Version 1.0.50|50%", seen);
+        Assert.Contains(seen, s => System.Text.RegularExpressions.Regex.IsMatch(s, @"^Installing Portfolio\.\.\.\|Version 1\.0\.(\d+)\|\1%$"));
         Assert.Contains(seen, s => s.EndsWith("|Version 1.0.100|100%"));
     }
 

@@ -101,7 +101,8 @@ public class WindowTests : SceneTest
         Assert.Equal((new Vector3(0, -0.25f, 9.3f), Vector3.one), (window.transform.position, window.transform.localScale));
         Assert.True(window.webviewController.webViewPrefab.ClickingEnabled);
         controls.buttons[(int)ActionButton.FullScreen].onClick.Invoke();
-        Frames(0.5f);
+        Run(Idle);
+        Frames(0.1f);
         Assert.Equal(new Vector3(0, 0, 30), window.transform.position);
 
         controls.buttons[(int)ActionButton.Close].onClick.Invoke();
