@@ -38,7 +38,11 @@ public abstract class SceneTest : IDisposable
     /// <summary>Sixty frames a second of game time, however slow the machine.</summary>
     protected void Frames(float seconds)
     {
-        for (int i = 0; i < seconds * 60; i++) Engine.RunUntil(() => { System.Threading.Thread.Sleep(16); return true; }, 1);
+        for (int i = 0; i < seconds * 60; i++)
+        {
+            Engine.RunUntil(() => true, 1);
+            System.Threading.Thread.Sleep(16);
+        }
     }
 
     /// <summary>Loads the scene and runs the startup until the splash is hidden.</summary>
