@@ -226,7 +226,7 @@ public class TrackpadWindowRules : MonoBehaviour
     {
         if (activeWindow != null && !isDoubleTap && activeWindow.transform.parent.CompareTag("Player"))
         {
-            var position = new Vector3(activeWindow.transform.position.x, activeWindow.transform.position.y, activeWindow.transform.position.z);
+            var position = activeWindow.transform.position;
             Debug.DrawRay(position, -activeWindow.transform.forward * 100f, Color.red);
             if (Physics.Raycast(position, -activeWindow.transform.forward, out RaycastHit hit, 100f)
                 && hit.collider.CompareTag("Window") && hit.collider.gameObject != activeWindow.gameObject)

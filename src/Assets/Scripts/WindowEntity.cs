@@ -44,8 +44,6 @@ public class WindowEntity: MonoBehaviour {
 
     public void SetWindowSettings(WindowEntity windowEntity, string workspaceId = "", string appId = "", string id = "", int[] contentResolution = null, string url = "", bool isLoaded = false, WindowSettings windowSettings = null) {
 
-        var thisWindow = windowEntity;
-
         var settings = new WindowSettings
         {
             workspaceId = workspaceId,
@@ -58,6 +56,6 @@ public class WindowEntity: MonoBehaviour {
             title = windowEntity.headerEntity.title.text
         };
 
-        thisWindow.windowSettings = settings;
+        windowEntity.windowSettings = settings;
     }
 }

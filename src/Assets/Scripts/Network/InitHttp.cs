@@ -437,8 +437,7 @@ public class InitHttp : MonoBehaviour
             try
             {
                 this.workspaces = Workspace.GetWorkspaces(getWorkspaceResponse.Result.Data);
-                var sortedWorkspaces = this.workspaces.OrderBy(w => System.Guid.Parse(w.Id)).ToList();
-                this.workspaces = sortedWorkspaces;
+                this.workspaces = this.workspaces.OrderBy(w => System.Guid.Parse(w.Id)).ToList();
             }
             catch (System.Exception ex)
             {
