@@ -48,7 +48,7 @@ public class SplashScreenController : MonoBehaviour
         QueueMainThreadAction(() =>
         {
             this.appInstallationStates = appInstallationStates;
-            loadingText.text = $"{appInstallationStates.ToString()} {gameManager.initHttp.currentApp}...";
+            loadingText.text = $"{appInstallationStates} {gameManager.initHttp.currentApp}...";
         });
     }
 

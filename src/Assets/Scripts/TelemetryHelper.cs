@@ -33,8 +33,7 @@ public class TelemetryHelper
         activity?.SetTag("error.message", ex.Message);
         activity?.SetTag($"{title}.failed", true);
 
-        var telemetryHelper = new TelemetryHelper();
-        Telemetry.TracingUtility.AddEvent($"{title}.error", telemetryHelper.GetCatchDictionary(ex, extras));
+        Telemetry.TracingUtility.AddEvent($"{title}.error", new TelemetryHelper().GetCatchDictionary(ex, extras));
     }
 
     public static void SetTracingProcess(string title, string appId, string appName, bool isPortfolio, params (string Key, object Value)[] extras)
@@ -86,7 +85,7 @@ public class TelemetryHelper
         activity?.SetTag("apps.visible_count", visibleAppCount);
 
         Telemetry.TracingUtility.AddEvent(
-            $"app.start.summary",
+            "app.start.summary",
             new Dictionary<string, object>
             {
                 ["apps.total"] = appCount,

@@ -320,10 +320,8 @@ public class WebSocketClient : MonoBehaviour
                                 
                                 if (actionWindow.gameObject.activeInHierarchy && actionWindow != windowEntity) {
 
-                                    var curWindow = actionWindow;
-
-                                    if (curWindow.websocketId == id && curWindow.name.ToString().Contains(title)) {
-                                        curWindow.controlWindow.CloseWindow();
+                                    if (actionWindow.websocketId == id && actionWindow.name.Contains(title)) {
+                                        actionWindow.controlWindow.CloseWindow();
                                     }
                                 }
                             }
