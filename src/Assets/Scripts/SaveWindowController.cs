@@ -80,8 +80,8 @@ public class SaveWindowController : MonoBehaviour
                             if (s.GetProperty("id").GetString() == guid)
                             {
                                 var workspaceIds = new List<string>();
-                                if (s.TryGetProperty("props", out JsonElement propElementAlpha)
-                                    && propElementAlpha.TryGetProperty("workspaceid", out JsonElement workspaceIdsElement))
+                                if (s.TryGetProperty("props", out JsonElement propsElement)
+                                    && propsElement.TryGetProperty("workspaceid", out JsonElement workspaceIdsElement))
                                 {
                                     try
                                     {

@@ -231,18 +231,18 @@ public class WebSocketClient : MonoBehaviour
     public void HandleDownloadProgress(JsonRpcWebsocketResponse response) {
         try
         {
-            var action = gameManager.splashScreenController.appInstallationStates;
+            var installationState = gameManager.splashScreenController.appInstallationStates;
 
             if (response.Params.Result.Status == "InProgress") {
 
                 gameManager.splashScreenController.UpdateVersionText(response.Params.Result.ContainerVersion.Replace("v.", "Version ") ?? "");
-                gameManager.splashScreenController.UpdateLoadingText(action.ToString() + " " + response.Params.Result.AppName + "...");
+                gameManager.splashScreenController.UpdateLoadingText(installationState + " " + response.Params.Result.AppName + "...");
                 gameManager.splashScreenController.UpdateProgress(response.Params.Result.Percentage);
             }
 
             if (response.Params.Result.Status == "Completed") {
 
-                gameManager.splashScreenController.UpdateLoadingText(action.ToString() + " " + response.Params.Result.AppName);
+                gameManager.splashScreenController.UpdateLoadingText(installationState + " " + response.Params.Result.AppName);
                 gameManager.splashScreenController.UpdateVersionText(response.Params.Result.ContainerVersion.Replace("v.", "Version ") ?? "");
                 gameManager.splashScreenController.UpdateProgress(100f);
             }

@@ -414,7 +414,7 @@ public class InitHttp : MonoBehaviour
             Telemetry.TracingUtility.AddEvent("workspace.fetch.start",
                 new() { ["init_http"] = isInitHttp });
             
-            var getWorkspacepayload = new GetWorkspacePayload
+            var getWorkspacePayload = new GetWorkspacePayload
             {
                 Workspace = new GetWorkspace()
             };
@@ -422,7 +422,7 @@ public class InitHttp : MonoBehaviour
             JsonRpcResponse getWorkspaceResponse;
             try
             {
-                getWorkspaceResponse = await httpRequestNode.SendJsonRpcRequestAsync("app_get_workspaces", getWorkspacepayload);
+                getWorkspaceResponse = await httpRequestNode.SendJsonRpcRequestAsync("app_get_workspaces", getWorkspacePayload);
             }
             catch (System.Exception ex)
             {
