@@ -89,7 +89,7 @@ public class InstantiateWindowController : MonoBehaviour
             windowEntity.parentPortfolio.actionWindows.Add(windowEntity);
         }
         
-        windowEntity.transform.localScale = scale ?? (new Vector3(1f, 1f, 1f));
+        windowEntity.transform.localScale = scale ?? Vector3.one;
         windowEntity.name = title;
         windowEntity.websocketId = websocketId;
         windowEntity.isActionWindow = isActionWindow;
@@ -130,6 +130,6 @@ public class InstantiateWindowController : MonoBehaviour
                 .ToList();
     }
     
-    private Vector3 lastInsntiatedPosition = new Vector3(0, 2000, 0);
+    private Vector3 lastInstantiatedPosition = new Vector3(0, 2000, 0);
     private const int ceilingIncrement = 2000;
 }
