@@ -35,12 +35,15 @@ public abstract class SceneTest : IDisposable
 
     protected void Run(Func<bool> condition, float seconds = 30) => Assert.True(Engine.RunUntil(condition, seconds), "timed out");
 
+    /// <summary>One frame of a sixtieth of a second.</summary>
+    protected void Step() => Engine.Step(1f / 60f);
+
     /// <summary>Sixty frames a second of game time, however slow the machine.</summary>
     protected void Frames(float seconds)
     {
         for (int i = 0; i < seconds * 60; i++)
         {
-            Engine.RunUntil(() => true, 1);
+            Step();
             System.Threading.Thread.Sleep(16);
         }
     }

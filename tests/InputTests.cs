@@ -11,8 +11,6 @@ public class InputTests : SceneTest
     WindowEntity window;
     GameManager gm => scene.gameManager;
 
-    void Step() => Engine.RunUntil(() => true, 1);
-
     Vector2 HeaderPoint() => gm.cameraController.mainCamera.WorldToScreenPoint(window.headerEntity.transform.position);
 
     void Press(bool down)
