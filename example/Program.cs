@@ -40,10 +40,9 @@ public static class Program
                 Console.WriteLine("> " + command);
                 var words = Regex.Matches(command, "\"([^\"]*)\"|(\\S+)").Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Value).ToArray();
                 if (words.Length > 0 && words[0] == "quit") break;
-                if (words.Length > 0 && words[0] == "wait") waitUntil = now + float.Parse(words[1], Invariant);
-                else if (words.Length > 0)
+                if (words.Length > 0)
                 {
-                    try { Apply(scene, words); }
+                    try { if (words[0] == "wait") waitUntil = now + F(words[1]); else Apply(scene, words); }
                     catch (Exception ex) { Console.WriteLine($"! {command}: {ex.Message}"); }
                 }
             }

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Net.Http;
 using System.Text.Json.Nodes;
@@ -89,6 +91,19 @@ public abstract class SceneTest : IDisposable
         Run(() => Saved(appId).Count > before && Idle(), 15);
         Frames(0.2f);
         return scene.Windows().Last();
+    }
+
+    /// <summary>Records each span of the program's tracing source as it stops.</summary>
+    protected static ActivityListener RecordSpans(List<Activity> spans)
+    {
+        var listener = new ActivityListener
+        {
+            ShouldListenTo = source => source.Name == Telemetry.TracingUtility.SourceName,
+            Sample = (ref ActivityCreationOptions<ActivityContext> _) => ActivitySamplingResult.AllDataAndRecorded,
+            ActivityStopped = spans.Add
+        };
+        ActivitySource.AddActivityListener(listener);
+        return listener;
     }
 
     /// <summary>No save or workspace fetch is queued or running.</summary>

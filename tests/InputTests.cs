@@ -51,14 +51,21 @@ public class InputTests : SceneTest
         Click(HeaderPoint());
         Assert.Equal("#EBEBEB", "#" + ColorUtility.ToHtmlStringRGB(window.headerEntity.headerImage.color));
         Assert.Equal("selected-Close", window.controlWindow.buttons[2].image.sprite.name);
+        Click(new Vector2(50, 50));
+        Run(() => gm.mouseWindowRules.activeWindow == null, 5);
+        Assert.Equal(new Vector3(0, 0, 30), window.transform.position);
+        Frames(0.6f);
+        Click(HeaderPoint());
 
         Frames(0.6f);
         Press(true);
         Mouse.current.position.Set(HeaderPoint() + new Vector2(150, 100));
         Frames(0.3f);
         Assert.Equal("drag", Cursor.current.name);
-        Press(false);
+        Mouse.current.leftButton.Set(false);
+        Engine.Step(0.001f);
         Step();
+        Assert.False(gm.mouseWindowRules.isDragging);
         Assert.Equal("mouse", Cursor.current.name);
         Assert.InRange(window.transform.position.x, 4f, 5f);
         Assert.Equal(30f, window.transform.position.z, 3);
@@ -75,7 +82,7 @@ public class InputTests : SceneTest
         Mouse.current.scroll.Set(new Vector2(0, 3));
         Frames(1);
         Run(() => Vector3.Distance(window.transform.position, window.targetPosition) < 0.01f);
-        Assert.InRange(window.transform.position.z, 20f, 29f);
+        Assert.InRange(window.transform.position.z, 20f, 25f);
         Assert.Equal(Vector3.zero, gm.cameraController.transform.position);
         Key();
         Run(() => gm.mouseWindowRules.activeWindow == null && Vector3.Distance(SavedPosition(), window.transform.position) < 0.05f);
@@ -132,8 +139,13 @@ public class InputTests : SceneTest
         Frames(1);
         Run(() => Vector3.Distance(window.transform.position, window.targetPosition) < 0.01f);
         Assert.InRange(window.transform.position.z, 35f, 41f);
+        var spans = new System.Collections.Generic.List<System.Diagnostics.Activity>();
+        using var listener = RecordSpans(spans);
+        Trackpad.Gesture(100, 0, 0);
+        Step();
         Key();
-        Run(() => gm.trackpadWindowRules.activeWindow == null && Vector3.Distance(SavedPosition(), window.transform.position) < 0.05f);
+        Run(() => gm.trackpadWindowRules.activeWindow == null && Idle() && Vector3.Distance(SavedPosition(), window.transform.position) < 0.05f);
+        Assert.Single(spans, s => s.OperationName == "workspace.get_all");
     }
 
     [Fact]

@@ -41,6 +41,9 @@ public class PortalTests : SceneTest
         Assert.InRange(Camera.transform.position.y, -1f, 1f);
         Assert.True(Camera.transform.position.z < 50f);
         Assert.Equal(Vector3.zero, scene.portalWorkspace.GetComponent<WorkspaceEntity>().lastCameraPosition);
+        UnityEngine.Object.Destroy(scene.portal);
+        Step();
+        Assert.True(texture == null);
     }
 
     [Fact]

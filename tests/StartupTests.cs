@@ -27,10 +27,17 @@ public class StartupTests : SceneTest
     public void Download_progress_notices_show_on_the_splash()
     {
         var seen = new HashSet<string>();
-        Start(() => seen.Add($"{scene.gameManager.splashScreenController.loadingText.text}|{scene.gameManager.splashScreenController.versionText.text}|{scene.gameManager.splashScreenController.percentageText.text}"));
+        var noVersion = System.Text.Json.JsonSerializer.Deserialize<JsonRpcWebsocketResponse>(
+            "{\"method\":\"download_progress\",\"params\":{\"subscription\":1,\"result\":{\"status\":\"InProgress\",\"percentage\":40,\"app_name\":\"Portfolio\"}}}");
+        Start(() =>
+        {
+            if (seen.Count == 0) scene.initHttp._webSocketClient.HandleDownloadProgress(noVersion);
+            seen.Add($"{scene.gameManager.splashScreenController.loadingText.text}|{scene.gameManager.splashScreenController.versionText.text}|{scene.gameManager.splashScreenController.percentageText.text}");
+        });
 
         Assert.Contains(seen, s => System.Text.RegularExpressions.Regex.IsMatch(s, @"^Installing Portfolio\.\.\.\|Version 1\.0\.(\d+)\|\1%$"));
         Assert.Contains(seen, s => s.EndsWith("|Version 1.0.100|100%"));
+        Assert.Contains(seen, s => s.EndsWith("||40%"));
     }
 
     [Fact]
@@ -49,6 +56,7 @@ public class StartupTests : SceneTest
         var install = spans.Single(s => s.OperationName == "application.install_apps");
         Assert.Equal(root.TraceId, install.TraceId);
         Assert.Contains(install.Events, e => e.Name == "app.install.portfolio.success");
+        Assert.Equal(2, spans.Single(s => s.OperationName == "application.update_apps").GetTagItem("apps.container"));
         Assert.Contains(spans, s => s.OperationName == "application.start_app" && s.Events.Any(e => e.Name == "app.start.portfolio"));
     }
 
@@ -108,17 +116,5 @@ public class StartupTests : SceneTest
         client.Disconnect();
         Frames(2);
         Assert.Null(typeof(WebSocketClient).GetField("_client", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(client));
-    }
-
-    static ActivityListener RecordSpans(List<Activity> spans)
-    {
-        var listener = new ActivityListener
-        {
-            ShouldListenTo = source => source.Name == Telemetry.TracingUtility.SourceName,
-            Sample = (ref ActivityCreationOptions<ActivityContext> _) => ActivitySamplingResult.AllDataAndRecorded,
-            ActivityStopped = spans.Add
-        };
-        ActivitySource.AddActivityListener(listener);
-        return listener;
     }
 }

@@ -33,6 +33,10 @@ public class WindowTests : SceneTest
         var tracker = Open("Tracker", TrackerId);
         Assert.Equal(Vector3.one, tracker.transform.localScale);
         Assert.All(tracker.controlWindow.controlWindowUi.buttons, b => Assert.True(b.gameObject.activeSelf));
+
+        scene.gameManager.instantiateWindowController.InstantiateApp("w9", TrackerId, "Wide", "http://localhost:4010", contentResolution: new[] { 800, 600 });
+        Run(() => Saved(TrackerId).Count == 2 && Idle());
+        Assert.Equal(new Vector2(800, 600), scene.Windows().Last().webviewController.webViewPrefab.WebView.Size);
     }
 
     [Fact]

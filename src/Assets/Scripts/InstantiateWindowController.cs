@@ -44,9 +44,9 @@ public class InstantiateWindowController : MonoBehaviour
 
         SetWindowProperties(windowEntity, title, scale: scale);
 
-        windowEntity.SetWindowSettings(windowEntity, gameManager.initHttp.workspaces[0].Id, appId, id, null, url);
+        windowEntity.SetWindowSettings(windowEntity, gameManager.initHttp.workspaces[0].Id, appId, id, contentResolution, url);
 
-        await SetWebviewProperties(windowEntity, url, null, isLoaded);
+        await SetWebviewProperties(windowEntity, url, contentResolution, isLoaded);
 
         
         if(url.Contains("localhost:4004")){

@@ -34,6 +34,7 @@ public class MouseWindowRules : MonoBehaviour
         if (!gameManager.controlHeaderState.isFullScreen)
         {
             ray = cameraController.mainCamera.ScreenPointToRay(Input.mousePosition);
+            if (Mouse.current.leftButton.wasReleasedThisFrame) isHeaderHit = false;
             if (Mouse.current.leftButton.wasPressedThisFrame && gameManager.cursorController.isDefaultCursor)
             {
                 if (Physics.Raycast(ray, out RaycastHit hit, float.PositiveInfinity, borderMask | webviewBorderMask))
@@ -64,7 +65,6 @@ public class MouseWindowRules : MonoBehaviour
                     activeWindow.targetPosition -= movement;
                     cameraController.scrollVelocity = Vector2.Lerp(cameraController.scrollVelocity, Vector2.zero, 1f - Mathf.Exp(-cameraController.scrollDecay * Time.deltaTime));
                 }
-                cameraController.scrollVelocity = Vector2.Lerp(cameraController.scrollVelocity, Vector2.zero, 1f - Mathf.Exp(-cameraController.scrollDecay * Time.deltaTime));
             }
             if (Keyboard.current.escapeKey.wasPressedThisFrame)
             {
@@ -110,7 +110,7 @@ public class MouseWindowRules : MonoBehaviour
             activeWindow.transform.position = cameraController.GetFloorClamp(activeWindow.transform.position, interpolatedTarget);
         }
 
-        if (Mouse.current.leftButton.wasReleasedThisFrame && isDragging && activeWindow != null)
+        if (!Mouse.current.leftButton.IsPressed() && isDragging && activeWindow != null)
         {
             isDragging = false;
             if (activeWindow != null && previousPosition != activeWindow.transform.position)

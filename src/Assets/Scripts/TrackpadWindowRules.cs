@@ -91,6 +91,7 @@ public class TrackpadWindowRules : MonoBehaviour
                     {
                         if (activeWindow != null)
                         {
+                            escPressed = false;
                             cameraController.ResetCamera();
                             await ResetTrackpadWindow();
                         }

@@ -235,7 +235,7 @@ public class WebSocketClient : MonoBehaviour
 
             if (response.Params.Result.Status == "InProgress") {
 
-                gameManager.splashScreenController.UpdateVersionText(response.Params.Result.ContainerVersion.Replace("v.", "Version ") ?? "");
+                gameManager.splashScreenController.UpdateVersionText(response.Params.Result.ContainerVersion?.Replace("v.", "Version ") ?? "");
                 gameManager.splashScreenController.UpdateLoadingText(installationState + " " + response.Params.Result.AppName + "...");
                 gameManager.splashScreenController.UpdateProgress(response.Params.Result.Percentage);
             }
@@ -243,7 +243,7 @@ public class WebSocketClient : MonoBehaviour
             if (response.Params.Result.Status == "Completed") {
 
                 gameManager.splashScreenController.UpdateLoadingText(installationState + " " + response.Params.Result.AppName);
-                gameManager.splashScreenController.UpdateVersionText(response.Params.Result.ContainerVersion.Replace("v.", "Version ") ?? "");
+                gameManager.splashScreenController.UpdateVersionText(response.Params.Result.ContainerVersion?.Replace("v.", "Version ") ?? "");
                 gameManager.splashScreenController.UpdateProgress(100f);
             }
         } catch (Exception ex)

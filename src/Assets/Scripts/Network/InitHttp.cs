@@ -313,6 +313,7 @@ public class InitHttp : MonoBehaviour
 
                             if (containerValue.GetBoolean() && appName.Contains("Portfolio"))
                             {
+                                containerApps++;
                                 currentApp = appName;
 
                                 var updateAppPayload = new UpdateAppPayload

@@ -5,6 +5,7 @@ public class PortalTextureSetup : MonoBehaviour
     PortalEntity portalEntity;
     private Camera portalCamera;
     private MeshRenderer rendererPlane;
+    private RenderTexture renderTexture;
 
     private void Awake()
     {
@@ -19,7 +20,12 @@ public class PortalTextureSetup : MonoBehaviour
         {
             portalCamera.targetTexture.Release();
         }
-        portalCamera.targetTexture = new RenderTexture(Display.main.systemWidth, Display.main.systemHeight, 24);
+        portalCamera.targetTexture = renderTexture = new RenderTexture(Display.main.systemWidth, Display.main.systemHeight, 24);
         rendererPlane.materials[0].mainTexture = portalCamera.targetTexture;
+    }
+
+    private void OnDestroy()
+    {
+        Destroy(renderTexture);
     }
 }
